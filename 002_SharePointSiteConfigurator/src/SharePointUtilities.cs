@@ -10,7 +10,6 @@ using System.Linq;
 using System.Xml.XPath;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Publishing;
-using Microsoft.SharePoint.WebControls;
 using System.Reflection;
 using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.WebPartPages;

@@ -10,10 +10,7 @@ using System.Xml.Linq;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using FeatureActivator;
-using Microsoft.SharePoint.Security;
 #if SP2010
-using Microsoft.Office.Server.Policy;
 using Microsoft.SharePoint.Publishing;
 #endif
 using Microsoft.SharePoint.WebPartPages;
