@@ -1,0 +1,63 @@
+using Microsoft.SharePoint;
+using SharePointSiteConfigurator.Extensions;
+using Xunit;
+
+namespace SharePointSiteConfigurator.Tests
+{
+    public class ActivationTests
+    {
+        private const string Link = "<TopNavigationLink Title=\"Docs\" Link=\"/docs\" IsExternal=\"false\" />";
+
+        [Fact]
+        public void ActivationAppliesTheConfigurationOfTheWebsTemplateKey()
+        {
+            SPWeb web = Host.NewWeb();
+            web.WebTemplate = "sts";
+            Host.Activate(web, Link);
+            Assert.Equal("Docs", web.Navigation.TopNavigationBar[0].Title);
+        }
+
+        [Fact]
+        public void AConfigurationWithoutTheNamespaceStillApplies()
+        {
+            SPWeb web = Host.NewWeb();
+            new SiteConfigurator_FeatureEventReceiver().FeatureActivated(Host.Feature(web, Link, xmlns: null));
+            Assert.Equal(1, web.Navigation.TopNavigationBar.Count);
+        }
+
+        [Fact]
+        public void AConfigurationNamedForAnotherTemplateIsNotApplied()
+        {
+            SPWeb web = Host.NewWeb();
+            web.Configuration = 1;
+            new SiteConfigurator_FeatureEventReceiver().FeatureActivated(Host.Feature(web, Link));
+            Assert.Equal(0, web.Navigation.TopNavigationBar.Count);
+        }
+
+        [Fact]
+        public void AFailingElementIsLoggedAndTheNextStillApplies()
+        {
+            SPWeb web = Host.NewWeb();
+            string trace = Host.Activate(web, "<TopNavigationLink Title=\"Broken\" IsExternal=\"false\" />" + Link);
+            Assert.Contains("Unable to add top navigation links", trace);
+            Assert.Equal("Docs", web.Navigation.TopNavigationBar[0].Title);
+        }
+
+        [Fact]
+        public void DeactivationRunsTheCleanUpElements()
+        {
+            SPWeb web = Host.NewWeb();
+            SPFeatureReceiverProperties feature = Host.Feature(web, "<TopNavigationToDelete /><DeleteQuickLaunchLinks /><DeleteListInstance Title=\"Notes\" />" + Link
+                + "<ListInstance Title=\"Notes\" Type=\"Custom List\" /><QuickLaunchHeading Title=\"H\" Link=\"/h\" IsExternal=\"false\" />"
+                + "<QuickLaunchLink Title=\"L\" Link=\"/l\" IsExternal=\"false\" Heading=\"H\" />");
+            SiteConfigurator_FeatureEventReceiver receiver = new SiteConfigurator_FeatureEventReceiver();
+            Host.Trace(() => receiver.FeatureActivated(feature));
+            Assert.True(web.ListExists("Notes"));
+
+            Host.Trace(() => receiver.FeatureDeactivating(feature));
+            Assert.Equal(0, web.Navigation.TopNavigationBar.Count);
+            Assert.Equal(0, web.Navigation.QuickLaunch[0].Children.Count);
+            Assert.False(web.ListExists("Notes"));
+        }
+    }
+}
