@@ -1131,13 +1131,13 @@ namespace SharePointSiteConfigurator
         private static void SetWelcomePage(SPWeb web, string fileName, string folder)
         {
             // Publishing webs keep their home page in the publishing DefaultPage, so setting the
-            // root folder WelcomePage would not take effect for them. Non-publishing webs store
-            // the folder-relative path instead.
+            // root folder WelcomePage would not take effect for them. Both take the file by its
+            // folder-relative path.
             if (PublishingWeb.IsPublishingWeb(web))
             {
                 PublishingWeb pw = PublishingWeb.GetPublishingWeb(web);
                 PublishingSite ps = new PublishingSite(web.Site);
-                pw.DefaultPage = web.GetFile(fileName);
+                pw.DefaultPage = web.GetFile(String.IsNullOrEmpty(folder) ? fileName : folder + "/" + fileName);
                 pw.Update();
             }
             else
