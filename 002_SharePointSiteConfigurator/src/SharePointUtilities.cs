@@ -2062,7 +2062,7 @@ namespace SharePointSiteConfigurator
                     // The manifest is the first child node of the PolicyManifest element,
                     // serialized as XML. It is validated before being added, and a policy whose Id
                     // already exists is left unchanged.
-                    string manifest = item.Element("PolicyManifest").FirstNode.ToString();
+                    string manifest = item.Element(item.Name.Namespace + "PolicyManifest").FirstNode.ToString();
 
                     PolicyCatalog pc = new PolicyCatalog(site);
                     Policy s = pc.PolicyList[id];
@@ -2126,15 +2126,15 @@ namespace SharePointSiteConfigurator
                     policy.Description = description;
                     policy.Statement = statement;
 
-                    var policyItems = item.Element("PolicyItems").Elements();
+                    var policyItems = item.Element(item.Name.Namespace + "PolicyItems").Elements();
                     foreach (var policyItem in policyItems)
                     {
                         string featureId = policyItem.Attribute("FeatureId").Value;
                         mtr.TraceVerboseMessage("Adding policy feature " + featureId);
                         // A policy item without CustomData, or with an empty CustomData element,
                         // is added with null custom data.
-                        string customData = policyItem.Element("CustomData") != null && policyItem.Element("CustomData").FirstNode != null ?
-                            policyItem.Element("CustomData").FirstNode.ToString() : null;
+                        string customData = policyItem.Element(item.Name.Namespace + "CustomData") != null && policyItem.Element(item.Name.Namespace + "CustomData").FirstNode != null ?
+                            policyItem.Element(item.Name.Namespace + "CustomData").FirstNode.ToString() : null;
                         policy.Items.Add(featureId, customData);
                     }
                 }

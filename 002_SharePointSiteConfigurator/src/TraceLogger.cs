@@ -86,6 +86,7 @@ namespace SharePointSiteConfigurator
 
             ArrayList siteConfigFiles = new ArrayList();
             siteConfigFiles.AddRange(allFiles);
+            siteConfigFiles.Sort();
             if (siteConfigFiles.Count > SPDiagnosticsService.Local.LogsToKeep)
             {
                 int number = siteConfigFiles.Count;
