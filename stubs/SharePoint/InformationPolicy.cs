@@ -24,8 +24,6 @@ namespace Microsoft.Office.RecordsManagement.InformationPolicy
     {
         private readonly List<PolicyItem> items = new List<PolicyItem>();
 
-        public int Count { get { return items.Count; } }
-
         public void Add(string policyFeatureId, string customData)
         {
             items.Add(new PolicyItem(policyFeatureId, customData));

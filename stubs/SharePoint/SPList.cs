@@ -72,8 +72,6 @@ namespace Microsoft.SharePoint
             this.web = web;
         }
 
-        public int Count { get { return lists.Count; } }
-
         /// <summary>Titles are matched without regard to case; a missing list throws ArgumentException.</summary>
         public SPList this[string title]
         {

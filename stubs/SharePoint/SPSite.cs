@@ -181,7 +181,6 @@ namespace Microsoft.SharePoint
 
         public string Url { get; private set; }
         public string Title { get; set; }
-        public string Description { get; set; }
         /// <summary>The host's part may set the template and the configuration number.</summary>
         public string WebTemplate { get; set; }
         public int Configuration { get; set; }
@@ -389,7 +388,6 @@ namespace Microsoft.SharePoint
 
     public class SPFeature
     {
-        public Guid DefinitionId { get; set; }
         /// <summary>The web or site the feature is activated on; the host's part sets it.</summary>
         public object Parent { get; set; }
     }
@@ -444,7 +442,7 @@ namespace Microsoft.SharePoint
         {
             if (features.ContainsKey(featureId) && !force)
                 throw new InvalidOperationException("Feature " + featureId + " is already activated.");
-            return features[featureId] = new SPFeature { DefinitionId = featureId };
+            return features[featureId] = new SPFeature();
         }
 
         public void Remove(Guid featureId, bool force)
@@ -474,8 +472,6 @@ namespace Microsoft.SharePoint
         {
             this.templates = templates.ToList();
         }
-
-        public int Count { get { return templates.Count; } }
 
         public IEnumerator<SPWebTemplate> GetEnumerator()
         {

@@ -232,8 +232,6 @@ namespace Microsoft.SharePoint
     {
         private readonly List<SPRoleDefinition> bindings = new List<SPRoleDefinition>();
 
-        public int Count { get { return bindings.Count; } }
-
         public void Add(SPRoleDefinition roleDefinition)
         {
             if (!bindings.Contains(roleDefinition))

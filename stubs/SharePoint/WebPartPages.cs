@@ -48,8 +48,6 @@ namespace Microsoft.SharePoint.WebPartPages
             this.parts = parts;
         }
 
-        public int Count { get { return parts.Count; } }
-
         /// <summary>The part with the ID, or null.</summary>
         public System.Web.UI.WebControls.WebParts.WebPart this[string id]
         {

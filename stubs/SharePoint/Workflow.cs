@@ -37,13 +37,11 @@ namespace Microsoft.SharePoint.Workflow
         }
 
         public string Name { get; private set; }
-        public SPWorkflowTemplate BaseTemplate { get; private set; }
-        public SPList TaskList { get; private set; }
-        public SPList HistoryList { get; private set; }
 
+        /// <summary>An association of the template under the name; the stand-in keeps no task or history list.</summary>
         public static SPWorkflowAssociation CreateListAssociation(SPWorkflowTemplate baseTemplate, string name, SPList taskList, SPList historyList)
         {
-            return new SPWorkflowAssociation { BaseTemplate = baseTemplate, Name = name, TaskList = taskList, HistoryList = historyList };
+            return new SPWorkflowAssociation { Name = name };
         }
     }
 
