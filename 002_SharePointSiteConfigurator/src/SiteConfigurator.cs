@@ -174,6 +174,8 @@ namespace SharePointSiteConfigurator
         private void LoadDeleteMethodsDynamic(SPSite site, SPWeb web)
         {
             IEnumerable<XElement> siteConfigurationElements = GetSiteConfigurationElements();
+            if (!siteConfigurationElements.Any()) //fall back on elements without defined xmlns, as Run does
+                siteConfigurationElements = GetSiteConfigurationElementsWithoutXmlns();
             foreach (var element in siteConfigurationElements)
             {
                 string siteType = element.Name.LocalName;
