@@ -18,11 +18,17 @@ namespace SharePointSiteConfigurator.Tests
         }
 
         [Fact]
-        public void AConfigurationWithoutTheNamespaceStillApplies()
+        public void AConfigurationWithoutTheNamespaceStillAppliesAndIsCleanedUp()
         {
             SPWeb web = Host.NewWeb();
-            new SiteConfigurator_FeatureEventReceiver().FeatureActivated(Host.Feature(web, Link, xmlns: null));
+            SPFeatureReceiverProperties feature = Host.Feature(web, "<DeleteListInstance Title=\"Notes\" />" + Link, xmlns: null);
+            SiteConfigurator_FeatureEventReceiver receiver = new SiteConfigurator_FeatureEventReceiver();
+            Host.Trace(() => receiver.FeatureActivated(feature));
             Assert.Equal(1, web.Navigation.TopNavigationBar.Count);
+
+            web.Lists.Add("Notes", "", web.ListTemplates["Custom List"]);
+            Host.Trace(() => receiver.FeatureDeactivating(feature));
+            Assert.False(web.ListExists("Notes"));
         }
 
         [Fact]
