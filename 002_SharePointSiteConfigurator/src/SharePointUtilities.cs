@@ -1096,7 +1096,7 @@ namespace SharePointSiteConfigurator
                         // ...\template\SiteTemplates\STS\Pages\a.aspx on disk and <web
                         // url>/Pages/a.aspx as the destination.
                         sourceFile = SPUtility.GetGenericSetupPath("") + "template\\SiteTemplates\\" + web.WebTemplate + "\\" + folder + "\\" + fileName;
-                        if (folder.Contains("'\\'")) folder = folder.Replace("'\\'", "/");
+                        if (folder.Contains("\\")) folder = folder.Replace("\\", "/");
                         destinationFile = web.Url + "/" + folder + "/" + fileName;
                     }
                     else

@@ -20,6 +20,8 @@ namespace SharePointSiteConfigurator.Tests
             Directory.CreateDirectory(Path.Combine(sts, "Pages"));
             File.WriteAllText(Path.Combine(sts, "Pages", "home.aspx"), "home");
             File.WriteAllText(Path.Combine(sts, "root.aspx"), "root");
+            Directory.CreateDirectory(Path.Combine(sts, "Docs", "Sub"));
+            File.WriteAllText(Path.Combine(sts, "Docs", "Sub", "deep.aspx"), "deep");
             Environment.SetEnvironmentVariable("SHAREPOINT_SETUP_PATH", root);
         }
 
@@ -36,6 +38,16 @@ namespace SharePointSiteConfigurator.Tests
             Assert.Equal("home", Content(web, web.Url + "/Pages/home.aspx"));
             Assert.Equal("root", Content(web, "root.aspx"));
             Assert.Equal("Pages/home.aspx", web.RootFolder.WelcomePage);
+        }
+
+        [Fact]
+        public void AFolderWithBackslashesBecomesAUrlWithSlashes()
+        {
+            SPWeb web = Host.NewWeb();
+            string trace = Host.Activate(web, "<FileToProvision FileName=\"deep.aspx\" Folder=\"Docs\\Sub\" />");
+            Assert.Contains("to destination :'" + web.Url + "/Docs/Sub/deep.aspx'", trace);
+            Assert.True(web.GetFolder("Docs").Exists && web.GetFolder("Docs/Sub").Exists);
+            Assert.Equal("deep", Content(web, "Docs/Sub/deep.aspx"));
         }
 
         [Fact]
