@@ -59,7 +59,7 @@ namespace SharePointSiteConfigurator
                     if (attrib.Name.ToString() != "FileName")
                     {
                     mtr = new TraceLogger2010();
-                    mtr.TraceVerboseMessage(string.Format("ListViewWebpart unable to set property: " + attrib.Name.ToString() + " with value: " + attrib.Value + " Error message: " + ex.ToString()));
+                    mtr.TraceVerboseMessage(string.Format("ListViewWebpart unable to set property: {0} with value: {1} Error message: {2}", attrib.Name.ToString(), attrib.Value, ex.ToString()));
                     }
                 }
             }

@@ -1767,8 +1767,10 @@ namespace SharePointSiteConfigurator
                                 }
                             }
                         }
+                        else
+                            userLogin = item.Attribute("userlogin").Value;
 
-                        if (item.Attribute("userlogin").Value.ToLower().Equals("sitecollectionadministrator"))
+                        if (item.Attribute("userlogin2").Value.ToLower().Equals("sitecollectionadministrator"))
                         {
                             SPUserCollection users = web.SiteAdministrators;
                             foreach (SPUser user in users)
@@ -1782,6 +1784,8 @@ namespace SharePointSiteConfigurator
                                 }
                             }
                         }
+                        else
+                            userLogin2 = item.Attribute("userlogin2").Value;
 
                         string groupNameSeed = string.Empty;
                         if (item.Attribute("groupNameSeed") != null)
@@ -2217,7 +2221,7 @@ namespace SharePointSiteConfigurator
                                 else if (web.SiteGroups.Xml.Contains(string.Format("Name=\"{0}\"", user)))
                                 {
                                     SPMember gr = web.Groups[user];
-                                    web.SiteGroups[groupname].AddUser((SPUser)gr);
+                                    web.SiteGroups[groupname].AddUser(user, "", "", "");
                                 }
                                 else
                                     mtr.TraceVerboseMessage(string.Format("Could not add user {0} to the group {1}", user, groupname));
@@ -2307,7 +2311,7 @@ namespace SharePointSiteConfigurator
                 // When the override is allowed, the Users attribute may come from a
                 // SetSiteCollectionAdministrators element in the override section instead. If that
                 // section has no such element, the site configuration is kept.
-                if (Boolean.Parse(item.Attribute("AllowWebConfigOverride").Value))
+                if (item.Attribute("AllowWebConfigOverride") != null && Boolean.Parse(item.Attribute("AllowWebConfigOverride").Value))
                 {
                     item = GetSiteCollectionAdministrators(item, webConfigOverrideSection);
                 }

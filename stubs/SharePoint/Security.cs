@@ -69,9 +69,11 @@ namespace Microsoft.SharePoint
     public class SPGroup : SPPrincipal
     {
         internal readonly List<SPUser> Members = new List<SPUser>();
+        private readonly SiteData site;
 
-        internal SPGroup(int id, string name) : base(id)
+        internal SPGroup(SiteData site, int id, string name) : base(id)
         {
+            this.site = site;
             Name = name;
         }
 
@@ -86,6 +88,12 @@ namespace Microsoft.SharePoint
         {
             if (!Members.Contains(user))
                 Members.Add(user);
+        }
+
+        /// <summary>Adds the principal of the login, ensured in the site collection.</summary>
+        public void AddUser(string loginName, string email, string name, string notes)
+        {
+            AddUser(site.EnsureUser(loginName));
         }
 
         public void Update()
@@ -185,7 +193,7 @@ namespace Microsoft.SharePoint
         {
             if (site.Groups.Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
                 throw new ArgumentException("The group " + name + " already exists.");
-            SPGroup group = new SPGroup(site.NextId(), name) { Owner = owner, Description = description };
+            SPGroup group = new SPGroup(site, site.NextId(), name) { Owner = owner, Description = description };
             if (defaultUser != null)
                 group.AddUser(defaultUser);
             site.Groups.Add(group);

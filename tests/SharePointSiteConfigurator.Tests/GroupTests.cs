@@ -54,6 +54,10 @@ namespace SharePointSiteConfigurator.Tests
             Assert.Equal("LOCAL\\owner", Logins(web.SiteGroups["Projects Owners"].Users));
             Assert.Equal("Contribute", Roles(web, web.SiteGroups["Projects Members"]));
             Assert.Equal("Read", Roles(web, web.SiteGroups["Projects Visitors"]));
+
+            SPWeb named = Host.NewWeb();
+            Host.Activate(named, "<DefaultAssociatedGroups userlogin=\"CONTOSO\\ann\" userlogin2=\"sitecollectionadministrator\" groupNameSeed=\"Team\" />");
+            Assert.Equal("CONTOSO\\ann;LOCAL\\owner", Logins(named.SiteGroups["Team Owners"].Users));
         }
 
         [Fact]
@@ -61,8 +65,9 @@ namespace SharePointSiteConfigurator.Tests
         {
             SPWeb web = Host.NewWeb();
             string trace = Host.Activate(web, "<SiteGroup Name=\"Editors\" Role=\"Contribute\" DefaultUser=\"null\" Owner=\"CONTOSO\\bob\" />"
-                + "<AddUserToGroup GroupName=\"Editors\" Users=\"CONTOSO\\ann;CONTOSO\\cy\" /><AddUserToGroup GroupName=\"Nobody\" Users=\"CONTOSO\\ann\" />");
-            Assert.Equal("CONTOSO\\ann;CONTOSO\\cy", Logins(web.SiteGroups["Editors"].Users));
+                + "<SiteGroup Name=\"Guests\" Role=\"Read\" DefaultUser=\"null\" Owner=\"CONTOSO\\bob\" />"
+                + "<AddUserToGroup GroupName=\"Editors\" Users=\"CONTOSO\\ann;CONTOSO\\cy;Guests\" /><AddUserToGroup GroupName=\"Nobody\" Users=\"CONTOSO\\ann\" />");
+            Assert.Equal("CONTOSO\\ann;CONTOSO\\cy;Guests", Logins(web.SiteGroups["Editors"].Users));
             Assert.Contains("Cannot find Nobody group", trace);
         }
 
@@ -81,6 +86,10 @@ namespace SharePointSiteConfigurator.Tests
             Host.Activate(web, "<SetSiteCollectionAdministrators Users=\"CONTOSO\\Ann;CONTOSO\\bob\" AllowWebConfigOverride=\"false\" />");
             Assert.Equal("contoso\\ann;contoso\\bob", Logins(web.SiteAdministrators));
             Assert.DoesNotContain("LOCAL\\owner", Logins(web.SiteUsers));
+
+            SPWeb plain = Host.NewWeb();
+            Host.Activate(plain, "<SetSiteCollectionAdministrators Users=\"CONTOSO\\cy\" />");
+            Assert.Equal("contoso\\cy", Logins(plain.SiteAdministrators));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace SharePointSiteConfigurator.Tests
         {
             SPWeb web = Host.NewWeb();
             Host.Activate(web, "<ListInstance Title=\"Docs\" Type=\"Document Library\" />"
-                + "<ListViewWebPart Title=\"Documents\" TitleUrl=\"/docs\" ListName=\"Docs\" ViewName=\"\" ZoneID=\"Left\" ZoneIndex=\"2\" ToolbarType=\"NoToolbar\"" + Flags + " />");
+                + "<ListViewWebPart Title=\"Documents\" TitleUrl=\"/docs\" ListName=\"Docs\" ViewName=\"\" WebPartId=\"{5E38B20B-52C1-4A42-B2D3-75A7A556249F}\" ZoneID=\"Left\" ZoneIndex=\"2\" ToolbarType=\"NoToolbar\"" + Flags + " />");
             SPList list = web.Lists["Docs"];
             ListViewWebPart part = (ListViewWebPart)Parts(web, "default.aspx").Single();
             Assert.Equal(new object[] { "Documents", "/docs", "Left", 2, list.ID.ToString("B").ToUpper(), false },
