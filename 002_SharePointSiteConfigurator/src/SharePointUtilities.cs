@@ -40,8 +40,7 @@ namespace SharePointSiteConfigurator
                     string name = item.Attribute("Name").Value;
                     string value = item.Attribute("Value").Value;
                     // The Name must be a public SPWeb property whose type is string, bool, Int16
-                    // or Int32. Any other type throws, and the error is logged. Int16 properties
-                    // are given an Int32 value, which reflection rejects.
+                    // or Int32. Any other type throws, and the error is logged.
                     PropertyInfo prop = typeof(SPWeb).GetProperty(name);
                     string type = prop.PropertyType.ToString();
 
@@ -54,6 +53,8 @@ namespace SharePointSiteConfigurator
                             prop.SetValue(web, Boolean.Parse(value), null);
                             break;
                         case "System.Int16":
+                            prop.SetValue(web, Int16.Parse(value), null);
+                            break;
                         case "System.Int32":
                             prop.SetValue(web, Int32.Parse(value), null);
                             break;
@@ -502,6 +503,7 @@ namespace SharePointSiteConfigurator
                 }
 
                 web.Update();
+                webPartManager.Web.Dispose();
             }
             catch (Exception e)
             {
@@ -692,6 +694,7 @@ namespace SharePointSiteConfigurator
                     webpartmanager.SaveChanges(provider);
                     webpartmanager.SaveChanges(consumer);
                 }
+                webpartmanager.Web.Dispose();
             }
             catch (Exception e) { mtr.TraceError("Unable to connect web parts", e); }
         }
@@ -836,8 +839,9 @@ namespace SharePointSiteConfigurator
                     historylist = web.Lists["Workflow History"];
 
                     // Existing workflow associations are removed first, so that the list ends up
-                    // with only the configured workflows.
-                    foreach (SPWorkflowAssociation item2 in list.WorkflowAssociations)
+                    // with only the configured workflows. They are copied first, so that removing
+                    // them does not change the collection while it is being enumerated.
+                    foreach (SPWorkflowAssociation item2 in list.WorkflowAssociations.Cast<SPWorkflowAssociation>().ToList())
                     {
                         list.RemoveWorkflowAssociation(item2);
                     }
@@ -1005,11 +1009,9 @@ namespace SharePointSiteConfigurator
 
                 Guid featureId = new System.Guid(item.Attribute("Guid").Value);
                 mtr.TraceVerboseMessage(string.Format("Activating site feature with guid: {0} ", featureId));
-                using(SPSite site = web.Site)
-                {
-                    // The true argument forces activation even if the feature is already active.
-                    site.Features.Add(featureId, true);
-                }
+                // The true argument forces activation even if the feature is already active. The
+                // web's site belongs to the web, so it is not disposed here.
+                web.Site.Features.Add(featureId, true);
                 web.Update();
             }
             catch (Exception e)
@@ -1396,7 +1398,7 @@ namespace SharePointSiteConfigurator
                                     "<tr> <td colspan=\"2\" class=\"ms-partline\"><IMG src=\"/_layouts/images/blank.gif\" width=1 height=1 alt=\"\"></td> " +
                                     "</tr> <tr> <td class=\"ms-addnew\" style=\"padding-bottom: 3px\"> <img src=\"/_layouts/images/rect.gif\" alt=\"\">&nbsp;" +
                                     "<a class=\"ms-addnew\" ID=\"idAddNewItem\" href=\"]]></HTML><URL Cmd=\"New\" />" +
-                                    "<HTML><![CDATA[\" ONCLICK=\"javascript:NewItem(']]></HTML><URL Cmd=\"New\" /><HTML><![CDATA[', truejavascript:return false;\" target=\"_self\">" +
+                                    "<HTML><![CDATA[\" ONCLICK=\"javascript:NewItem(']]></HTML><URL Cmd=\"New\" /><HTML><![CDATA[', true);javascript:return false;\" target=\"_self\">" +
                                     "]]></HTML><HTML>Add a new " + sSuffix + "</HTML><HTML><![CDATA[</a> </td> </tr> <tr><td><IMG src=\"/_layouts/images/blank.gif\" width=1 height=5 alt=\"\"></td></tr> </table>" +
                                     "]]></HTML></Then></IfHasRights>";
 
@@ -1849,11 +1851,8 @@ namespace SharePointSiteConfigurator
                     }
                     else if (defaultUser.ToLower().Equals("siteowner"))
                     {
-                        using (SPSite site = web.Site)
-                        {
-                            defaultUser = site.Owner.LoginName;
-                            mtr.TraceVerboseMessage(string.Format("Username set to siteowner: Found a loginname: {0}.", defaultUser));
-                        }
+                        defaultUser = web.Site.Owner.LoginName;
+                        mtr.TraceVerboseMessage(string.Format("Username set to siteowner: Found a loginname: {0}.", defaultUser));
                     }
                     else if (defaultUser.ToLower().Equals("null"))
                     {
@@ -1877,11 +1876,8 @@ namespace SharePointSiteConfigurator
                     }
                     else if (ownerName.ToLower().Equals("siteowner"))
                     {
-                        using (SPSite site = web.Site)
-                        {
-                            ownerName = site.Owner.LoginName;
-                            mtr.TraceVerboseMessage(string.Format("ownername set to sitecollectionadministrator: Found a loginame: {0}.", ownerName));
-                        }
+                        ownerName = web.Site.Owner.LoginName;
+                        mtr.TraceVerboseMessage(string.Format("ownername set to sitecollectionadministrator: Found a loginame: {0}.", ownerName));
                     }
 
                     string description = string.Empty;
@@ -1959,6 +1955,7 @@ namespace SharePointSiteConfigurator
                         
                         web.SiteGroups[groupName].Description = description;
                         mtr.TraceVerboseMessage(string.Format("Description updated to: {0}", description));
+                        web.SiteGroups[groupName].Update();
 
                         if (item.Attribute("AllowMembersEditMembership") != null)
                         {
@@ -2129,6 +2126,7 @@ namespace SharePointSiteConfigurator
                     policy.Name = name;
                     policy.Description = description;
                     policy.Statement = statement;
+                    policy.Update();
 
                     var policyItems = item.Element(item.Name.Namespace + "PolicyItems").Elements();
                     foreach (var policyItem in policyItems)

@@ -56,9 +56,9 @@ namespace SharePointSiteConfigurator
 
         public void TraceError(string message, Exception ex)
         {
-            // Switch.Level is a flag set; the ordering comparison relies on wider levels having
-            // larger values.
-            if (trs.Switch.Level >= SourceLevels.Error)
+            // Switch.Level is a flag set, so the switch is asked whether it passes errors; All (-1)
+            // passes every event.
+            if (trs.Switch.ShouldTrace(TraceEventType.Error))
             {
                 trs.TraceEvent(TraceEventType.Error, 0, string.Format("{0:yyyy-MM-dd HH:mm:ss} : {1}", DateTime.Now, message));
                 trs.TraceEvent(TraceEventType.Error, 0, ex.ToString());
@@ -68,7 +68,7 @@ namespace SharePointSiteConfigurator
 
         public void TraceVerboseMessage(string message)
         {
-            if (trs.Switch.Level >= SourceLevels.Verbose)
+            if (trs.Switch.ShouldTrace(TraceEventType.Verbose))
             {
                 trs.TraceInformation(string.Format("{0:yyyy-MM-dd HH:mm:ss} : {1}", DateTime.Now, message));
                 trs.Flush();

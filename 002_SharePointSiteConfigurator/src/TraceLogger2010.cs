@@ -95,10 +95,9 @@ namespace SharePointSiteConfigurator
             // A new category object is built per call from the given name, and it is not part of
             // the areas this service provides.
             SPDiagnosticsCategory cat2 = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
-            // Only this overload drops the message when no exception is passed; the other error
-            // overloads still log it with an empty error part.
-            if (ex != null)
-                this.WriteTrace(0, cat2, TraceSeverity.High, string.Format("Message: {0} Error: {1}", message, ex));
+            // Like the other error overloads, a message without an exception is logged with an
+            // empty error part.
+            this.WriteTrace(0, cat2, TraceSeverity.High, string.Format("Message: {0} Error: {1}", message, ex));
         }
 
         public void TraceError(TraceSeverity severity, string message, Exception ex)

@@ -49,6 +49,11 @@ namespace Microsoft.Office.RecordsManagement.InformationPolicy
         public string Statement { get; set; }
         public PolicyItemCollection Items { get; private set; }
 
+        /// <summary>The stand-in keeps the policy in memory, so its changes hold without saving.</summary>
+        public void Update()
+        {
+        }
+
         /// <summary>Throws when the manifest isn't XML.</summary>
         public static void ValidateManifest(string manifest)
         {
