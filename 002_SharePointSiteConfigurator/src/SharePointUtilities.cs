@@ -831,7 +831,7 @@ namespace SharePointSiteConfigurator
 
                 // Workflows are attached only when lists named "Tasks" and "Workflow History"
                 // exist. Those lists are used for every association.
-                if (item.Descendants("{http://tempuri.org/siteconfigurator.xsd}WorkFlow").Count() > 0 &&
+                if (item.Descendants(item.Name.Namespace + "WorkFlow").Count() > 0 &&
                          web.ListExists("Tasks")
                         && web.ListExists("Workflow History"))
                 {
@@ -849,7 +849,7 @@ namespace SharePointSiteConfigurator
 
                     SPWorkflowTemplate selectedTemplate = null;
 
-                    foreach (XElement workflowItem in item.Descendants("{http://tempuri.org/siteconfigurator.xsd}WorkFlow"))
+                    foreach (XElement workflowItem in item.Descendants(item.Name.Namespace + "WorkFlow"))
                     {
                         foreach (SPWorkflowTemplate t in web.WorkflowTemplates)
                         {
@@ -867,7 +867,7 @@ namespace SharePointSiteConfigurator
                 }
                 else
                 {
-                    if (item.Descendants("{http://tempuri.org/siteconfigurator.xsd}WorkFlow").Count() == 0) mtr.TraceVerboseMessage("There are no workflows defined");
+                    if (item.Descendants(item.Name.Namespace + "WorkFlow").Count() == 0) mtr.TraceVerboseMessage("There are no workflows defined");
                     else
                     {
                         if (!web.ListExists("Tasks")) mtr.TraceVerboseMessage("There is no task list defined. (It must be created before adding workflows.)");
@@ -880,7 +880,7 @@ namespace SharePointSiteConfigurator
 
                 //content type section
                 var contentTypes =
-                    from ct in item.Descendants("{http://tempuri.org/siteconfigurator.xsd}ContentType")
+                    from ct in item.Descendants(item.Name.Namespace + "ContentType")
                     select ct;
 
                 if (contentTypes != null && contentTypes.Count() > 0)
@@ -1673,7 +1673,7 @@ namespace SharePointSiteConfigurator
 
                     // If no permission is true, the role definition is created with EmptyMask (0).
                     long basePermissions = 0;
-                    var rights = item.Descendants("{http://tempuri.org/siteconfigurator.xsd}Permission");
+                    var rights = item.Descendants(item.Name.Namespace + "Permission");
                     foreach (XElement i in rights)
                     {
                         if (Boolean.Parse(i.Value))

@@ -21,10 +21,16 @@ namespace SharePointSiteConfigurator.Tests
         public void AConfigurationWithoutTheNamespaceStillAppliesAndIsCleanedUp()
         {
             SPWeb web = Host.NewWeb();
-            SPFeatureReceiverProperties feature = Host.Feature(web, "<DeleteListInstance Title=\"Notes\" />" + Link, xmlns: null);
+            SPFeatureReceiverProperties feature = Host.Feature(web, "<DeleteListInstance Title=\"Notes\" />" + Link
+                + "<ListInstance Title=\"Tasks\" Type=\"Tasks\" /><ListInstance Title=\"Workflow History\" Type=\"Workflow History\" />"
+                + "<ListInstance Title=\"Docs\" Type=\"Document Library\"><WorkFlow Title=\"Approval\" /><ContentType Id=\"0x0104\" /></ListInstance>"
+                + "<RoleDefinition Name=\"Reviewer\"><Permission Name=\"ViewListItems\">true</Permission></RoleDefinition>", xmlns: null);
             SiteConfigurator_FeatureEventReceiver receiver = new SiteConfigurator_FeatureEventReceiver();
             Host.Trace(() => receiver.FeatureActivated(feature));
             Assert.Equal(1, web.Navigation.TopNavigationBar.Count);
+            SPList docs = web.Lists["Docs"];
+            Assert.Equal(new object[] { 1, 1, "Announcement" }, new object[] { docs.WorkflowAssociations.Count, docs.ContentTypes.Count, docs.ContentTypes[0].Name });
+            Assert.Equal(SPBasePermissions.ViewListItems, web.RoleDefinitions["Reviewer"].BasePermissions);
 
             web.Lists.Add("Notes", "", web.ListTemplates["Custom List"]);
             Host.Trace(() => receiver.FeatureDeactivating(feature));
