@@ -3,6 +3,7 @@ namespace Microsoft.BRANELOR.Common
     using Microsoft.BRANELOR.Diagnostic;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Diagnostics;
     using System.Reflection;
     using Microsoft.SharePoint;
@@ -267,10 +268,10 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
             // signature exactly, or Invoke finds no method and throws at run time.
             paramTypes[1] = typeof(System.Collections.Generic.IEnumerable<NavigationItem>);
             paramValues[0] = ((object)(web));
-            // An accessor wrapper is unwrapped to its Target, so the private method receives the
-            // underlying object and not the test-side shadow. Any other value is passed through
-            // unchanged.
-            paramValues[1] = ((headingItems is BaseShadow) ? ((object)(((BaseShadow)((object)(headingItems))).Target)) : ((object)(headingItems)));
+            // Each accessor wrapper is unwrapped to its Target, so the private method receives the
+            // underlying objects and not the test-side shadows. A null collection is passed as it
+            // is.
+            paramValues[1] = ((headingItems == null) ? null : ((object)(headingItems.Select(item => (NavigationItem)(item.Target)).ToList())));
             m_privateObject.Invoke("AddQuickLaunchHeadings", paramTypes, paramValues);
         }
 
@@ -281,14 +282,15 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
             object[] paramValues = new object[0];
             object ret = m_privateObject.Invoke("GetQuickLaunchHeadings", paramTypes, paramValues);
             // retType is an interface type, and an interface never derives from BaseShadow. So the
-            // AttachShadow branch is not taken, and ret is cast as returned.
+            // AttachShadow branch is not taken, and each returned item is wrapped in its accessor
+            // below instead.
             System.Type retType = typeof(IEnumerable<NavigationItem>);
             if (retType.IsSubclassOf(typeof(BaseShadow))) {
                 MethodInfo attachShadowMethod = retType.GetMethod("AttachShadow");
                 object[] attachShadowArgs = new object[] {ret};
                 ret = attachShadowMethod.Invoke(null, attachShadowArgs);
             }
-            return ((IEnumerable<NavigationItem_Accessor>)(ret));
+            return ((ret == null) ? null : ((IEnumerable<NavigationItem>)(ret)).Select(item => NavigationItem_Accessor.AttachShadow(item)).ToList());
         }
 
         [Shadowing("DeleteQuickLaunchHeadings@1")]
@@ -311,9 +313,9 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
             // overload lookup fails.
             paramTypes[1] = typeof(System.Collections.Generic.IEnumerable<ChildNavigationItem>);
             paramValues[0] = ((object)(web));
-            // This unwraps a shadow to its Target so the private method sees the real object.
-            // Plain enumerables are passed as they are.
-            paramValues[1] = ((items is BaseShadow) ? ((object)(((BaseShadow)((object)(items))).Target)) : ((object)(items)));
+            // This unwraps each shadow to its Target so the private method sees the real objects.
+            // A null collection is passed as it is.
+            paramValues[1] = ((items == null) ? null : ((object)(items.Select(item => (ChildNavigationItem)(item.Target)).ToList())));
             m_privateObject.Invoke("AddQuickLaunchLinks", paramTypes, paramValues);
         }
 
@@ -323,15 +325,15 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
             Type[] paramTypes = new Type[0];
             object[] paramValues = new object[0];
             object ret = m_privateObject.Invoke("GetQuickLaunchLinks", paramTypes, paramValues);
-            // The same rule applies here: the interface type never passes IsSubclassOf, so the
-            // result is cast without wrapping.
+            // The same rule applies here: the interface type never passes IsSubclassOf, so each
+            // returned item is wrapped in its accessor below.
             System.Type retType = typeof(IEnumerable<ChildNavigationItem>);
             if (retType.IsSubclassOf(typeof(BaseShadow))) {
                 MethodInfo attachShadowMethod = retType.GetMethod("AttachShadow");
                 object[] attachShadowArgs = new object[] {ret};
                 ret = attachShadowMethod.Invoke(null, attachShadowArgs);
             }
-            return ((IEnumerable<ChildNavigationItem_Accessor>)(ret));
+            return ((ret == null) ? null : ((IEnumerable<ChildNavigationItem>)(ret)).Select(item => ChildNavigationItem_Accessor.AttachShadow(item)).ToList());
         }
         
         [Shadowing("UpdateNodeProperty@3")]
