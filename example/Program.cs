@@ -13,7 +13,7 @@ namespace Example
         public static void Main(string[] args)
         {
             string featureFolder = args.Length > 0 ? args[0]
-                : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_SharePointSiteConfigurator", "Feature");
+                : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "SharePointSiteConfigurator", "Feature");
             string url = args.Length > 1 ? args[1] : "http://localhost/sites/demo";
 
             using (SPSite site = new SPSite(url))

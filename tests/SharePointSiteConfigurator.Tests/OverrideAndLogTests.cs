@@ -15,7 +15,7 @@ namespace SharePointSiteConfigurator.Tests
         public void TheExampleRunsTheShippedFeatureWithTheWebConfigOverrides()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            string feature = Path.Combine(bin, "..", "..", "..", "..", "..", "002_SharePointSiteConfigurator", "Feature");
+            string feature = Path.Combine(bin, "..", "..", "..", "..", "..", "SharePointSiteConfigurator", "Feature");
             ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"", Path.Combine(bin, "Example.exe"), feature))
             {
                 UseShellExecute = false,
