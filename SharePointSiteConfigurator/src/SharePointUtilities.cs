@@ -299,15 +299,15 @@ namespace SharePointSiteConfigurator
             mtr.TraceVerboseMessage("Starting DeleteQuickLaunchHeadings()");
             try
             {
-                bool s = true;
-                while (s)
+                bool searching = true;
+                while (searching)
                 {
                     // Looks the heading up again after each delete, so every top-level heading
                     // with this exact title is removed until none is left.
                     SPNavigationNode node = GetNodeByTitle(web.Navigation.QuickLaunch, item.Attribute("Title").Value);
                     if (node == null)
                     {
-                        s = false;
+                        searching = false;
                     }
                     else
                     {
@@ -826,8 +826,8 @@ namespace SharePointSiteConfigurator
                 }
 
                 //workflow section
-                SPList newlist = null;
-                SPList historylist = null;
+                SPList taskList = null;
+                SPList historyList = null;
 
                 // Workflows are attached only when lists named "Tasks" and "Workflow History"
                 // exist. Those lists are used for every association.
@@ -835,15 +835,15 @@ namespace SharePointSiteConfigurator
                          web.ListExists("Tasks")
                         && web.ListExists("Workflow History"))
                 {
-                    newlist = web.Lists["Tasks"];
-                    historylist = web.Lists["Workflow History"];
+                    taskList = web.Lists["Tasks"];
+                    historyList = web.Lists["Workflow History"];
 
                     // Existing workflow associations are removed first, so that the list ends up
                     // with only the configured workflows. They are copied first, so that removing
                     // them does not change the collection while it is being enumerated.
-                    foreach (SPWorkflowAssociation item2 in list.WorkflowAssociations.Cast<SPWorkflowAssociation>().ToList())
+                    foreach (SPWorkflowAssociation association in list.WorkflowAssociations.Cast<SPWorkflowAssociation>().ToList())
                     {
-                        list.RemoveWorkflowAssociation(item2);
+                        list.RemoveWorkflowAssociation(association);
                     }
                     list.Update();
 
@@ -858,7 +858,7 @@ namespace SharePointSiteConfigurator
                             if (t.Name == workflowItem.Attribute("Title").Value)
                             {
                                 selectedTemplate = t;
-                                SPWorkflowAssociation assocItem = SPWorkflowAssociation.CreateListAssociation(selectedTemplate, selectedTemplate.Name, newlist, historylist);
+                                SPWorkflowAssociation assocItem = SPWorkflowAssociation.CreateListAssociation(selectedTemplate, selectedTemplate.Name, taskList, historyList);
                                 list.AddWorkflowAssociation(assocItem);
                             }
                         }
@@ -1260,12 +1260,12 @@ namespace SharePointSiteConfigurator
             if (title == null) { throw new System.ArgumentNullException("title", "Cannot be null"); }
 
             Microsoft.SharePoint.WebPartPages.WebPart webPart = null;
-            foreach (Microsoft.SharePoint.WebPartPages.WebPart second in webPartManager.WebParts)
+            foreach (Microsoft.SharePoint.WebPartPages.WebPart part in webPartManager.WebParts)
             {
                 // Returns the first web part with the exact title, or null when none has it.
-                if (second.Title == title)
+                if (part.Title == title)
                 {
-                    webPart = second;
+                    webPart = part;
                     break;
                 }
             }
@@ -1615,7 +1615,7 @@ namespace SharePointSiteConfigurator
                     // available template are silently skipped, and if nothing matches the web ends
                     // up with no available templates at all.
                     SPWebTemplateCollection availableTemplates = web.Site.GetWebTemplates(web.Language);
-                    Collection<SPWebTemplate> useListTemplates = new Collection<SPWebTemplate>();
+                    Collection<SPWebTemplate> useWebTemplates = new Collection<SPWebTemplate>();
                     // Split on an attribute always returns at least one element, even for an empty
                     // string, so this early return is never taken.
                     string[] templateIds = item.Attribute("TemplateList").Value.Split(';');
@@ -1628,13 +1628,13 @@ namespace SharePointSiteConfigurator
                         {
                             if (availableTemplate.Name == name)
                             {
-                                useListTemplates.Add(availableTemplate);
+                                useWebTemplates.Add(availableTemplate);
                                 mtr.TraceVerboseMessage(string.Format("Adding: {0}", availableTemplate.Name));
                             }
                         }
                     }
 
-                    web.SetAvailableWebTemplates(useListTemplates, web.Language);
+                    web.SetAvailableWebTemplates(useWebTemplates, web.Language);
                     web.Update();
 
                 }
@@ -1674,14 +1674,14 @@ namespace SharePointSiteConfigurator
                     // If no permission is true, the role definition is created with EmptyMask (0).
                     long basePermissions = 0;
                     var rights = item.Descendants(item.Name.Namespace + "Permission");
-                    foreach (XElement i in rights)
+                    foreach (XElement permission in rights)
                     {
-                        if (Boolean.Parse(i.Value))
+                        if (Boolean.Parse(permission.Value))
                         {
                             string[] perms = Enum.GetNames(typeof(SPBasePermissions));
                             foreach (string perm in perms)
                             {
-                                if (i.Attribute("Name").Value == perm)
+                                if (permission.Attribute("Name").Value == perm)
                                 {
                                     // Each permission that is set to true and whose name matches
                                     // an SPBasePermissions member adds that flag's value. Summing
@@ -2000,11 +2000,11 @@ namespace SharePointSiteConfigurator
                     }
 
                     mtr.TraceVerboseMessage("Selecting SPPrincipal for group");
-                    SPPrincipal pric = web.SiteGroups[groupName];
-                    if (web.RoleAssignments.RoleAssignmentExists(pric))
+                    SPPrincipal principal = web.SiteGroups[groupName];
+                    if (web.RoleAssignments.RoleAssignmentExists(principal))
                     {
                         mtr.TraceVerboseMessage("Found a roleassignment for the group");
-                        SPRoleAssignment asg = web.RoleAssignments.GetAssignmentByPrincipal(pric);
+                        SPRoleAssignment asg = web.RoleAssignments.GetAssignmentByPrincipal(principal);
 
                         // Existing bindings are cleared, so the group ends up with exactly the one
                         // configured role on this web.
@@ -2019,7 +2019,7 @@ namespace SharePointSiteConfigurator
                     {
                         mtr.TraceVerboseMessage("Did not find a roleassignment for the group");
                         mtr.TraceVerboseMessage("Creating new roleassignment for the group");
-                        SPRoleAssignment newRoleAssignment = new SPRoleAssignment(pric);
+                        SPRoleAssignment newRoleAssignment = new SPRoleAssignment(principal);
                         newRoleAssignment.RoleDefinitionBindings.Add(roleDef);
                         mtr.TraceVerboseMessage("RoleDefinitionbinding added");
                         web.RoleAssignments.Add(newRoleAssignment);
@@ -2066,8 +2066,8 @@ namespace SharePointSiteConfigurator
                     string manifest = item.Element(item.Name.Namespace + "PolicyManifest").FirstNode.ToString();
 
                     PolicyCatalog pc = new PolicyCatalog(site);
-                    Policy s = pc.PolicyList[id];
-                    if (s == null)
+                    Policy policy = pc.PolicyList[id];
+                    if (policy == null)
                     {
                         mtr.TraceVerboseMessage("Creating policy " + id);
                         Policy.ValidateManifest(manifest);
@@ -2407,19 +2407,18 @@ namespace SharePointSiteConfigurator
 
             mtr.TraceVerboseMessage("Creating empty Xelement");
 
-            XElement providerItem = null;
+            XElement administratorsItem = null;
             try
             {
                 
                 if (section != null)
                 {
                     mtr.TraceVerboseMessage("Using linq to select items from the ovveridesection - if present");
-                    var providers = from show in (section.Elements("SetSiteCollectionAdministrators"))
-                                    select show;
+                    var administratorsItems = section.Elements("SetSiteCollectionAdministrators");
                     mtr.TraceVerboseMessage("It is only allowed with one overrideitem, so selecting the FirstOrDefault.");
                     // Only the first SetSiteCollectionAdministrators element in the override
                     // section is used.
-                    providerItem = providers.FirstOrDefault();
+                    administratorsItem = administratorsItems.FirstOrDefault();
                 }
             }
             catch (Exception e)
@@ -2427,7 +2426,7 @@ namespace SharePointSiteConfigurator
                 mtr.TraceError("An error occured in GetSiteCollectionAdministrators(XElement setion)", e);
             }
             mtr.TraceVerboseMessage("Returning override item");
-            return providerItem;
+            return administratorsItem;
         }
 
     }

@@ -79,8 +79,8 @@ namespace SharePointSiteConfigurator
         {
             // A file is reused only if its stamp is later than now minus LogCutInterval minutes;
             // with a 30-minute interval at 14:00, the cutoff name ends "-20240101-1330.log".
-            string today = DateTime.Now.AddMinutes(-SPDiagnosticsService.Local.LogCutInterval).ToString("yyyyMMdd-HHmm", CultureInfo.InvariantCulture);
-            string logFilename = Path.Combine(SPDiagnosticsService.Local.LogLocation, logfile + "-" + today + LogExtention);
+            string cutoff = DateTime.Now.AddMinutes(-SPDiagnosticsService.Local.LogCutInterval).ToString("yyyyMMdd-HHmm", CultureInfo.InvariantCulture);
+            string logFilename = Path.Combine(SPDiagnosticsService.Local.LogLocation, logfile + "-" + cutoff + LogExtention);
 
             string[] allFiles = Directory.GetFiles(SPDiagnosticsService.Local.LogLocation, logfile + "*.log", SearchOption.TopDirectoryOnly);
 

@@ -94,10 +94,10 @@ namespace SharePointSiteConfigurator
             
             // A new category object is built per call from the given name, and it is not part of
             // the areas this service provides.
-            SPDiagnosticsCategory cat2 = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
+            SPDiagnosticsCategory category = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
             // Like the other error overloads, a message without an exception is logged with an
             // empty error part.
-            this.WriteTrace(0, cat2, TraceSeverity.High, string.Format("Message: {0} Error: {1}", message, ex));
+            this.WriteTrace(0, category, TraceSeverity.High, string.Format("Message: {0} Error: {1}", message, ex));
         }
 
         public void TraceError(TraceSeverity severity, string message, Exception ex)
@@ -142,16 +142,16 @@ namespace SharePointSiteConfigurator
         /// <param name="categoryName">The category assigned to the write trace</param>
         public void TraceWarning(string message, Exception ex, string categoryName)
         {
-            SPDiagnosticsCategory cat2 = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
+            SPDiagnosticsCategory category = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
             // Like the two-argument overload, a null exception throws instead of being logged.
-            this.WriteTrace(0, cat2, TraceSeverity.Medium, message + ": " + ex.ToString());
+            this.WriteTrace(0, category, TraceSeverity.Medium, message + ": " + ex.ToString());
 
         }
 
         public void TraceWarning(string message, string categoryName)
         {
-            SPDiagnosticsCategory cat2 = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
-            this.WriteTrace(0, cat2, TraceSeverity.Medium, message);
+            SPDiagnosticsCategory category = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Error);
+            this.WriteTrace(0, category, TraceSeverity.Medium, message);
 
         }
 
@@ -176,9 +176,9 @@ namespace SharePointSiteConfigurator
         /// <param name="categoryName"></param>
         public void TraceVerboseMessage(string message, string categoryName)
         {
-            SPDiagnosticsCategory cat2 = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Verbose);
+            SPDiagnosticsCategory category = new SPDiagnosticsCategory(categoryName, TraceSeverity.Verbose, EventSeverity.Verbose);
 
-            this.WriteTrace(0, cat2, TraceSeverity.Verbose, message);
+            this.WriteTrace(0, category, TraceSeverity.Verbose, message);
         }
 
         public void TraceVerboseMessage(TraceSeverity severity, string message, Exception ex)
