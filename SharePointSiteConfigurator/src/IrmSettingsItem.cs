@@ -39,7 +39,7 @@ namespace SharePointSiteConfigurator
             this.IrmExpire = irmExpire;
             // A missing attribute leaves the expiry date null rather than an empty string, so
             // callers must test for null before parsing it.
-            if ((irmExpireDate == null || irmExpireDate.Value == null))
+            if (irmExpireDate == null || irmExpireDate.Value == null)
                 this.IrmExpireDate = null;
             else
                 this.IrmExpireDate = irmExpireDate.Value;

@@ -452,8 +452,6 @@ namespace SharePointSiteConfigurator
                 reader.XmlResolver = null;
 
                 string webpartPageName = fileName;
-                if (fileName != null && fileName != "")
-                    webpartPageName = fileName;
 
                 // Get Web Part Manager for web part to import
                 SPFile webpartPage = web.GetFile(webpartPageName);
@@ -498,8 +496,7 @@ namespace SharePointSiteConfigurator
 
                 foreach (System.Web.UI.WebControls.WebParts.WebPart v in wps)
                 {
-                    wp = v;
-                    webPartManager.DeleteWebPart(wp);
+                    webPartManager.DeleteWebPart(v);
                 }
 
                 web.Update();
@@ -538,7 +535,6 @@ namespace SharePointSiteConfigurator
                 return;
             }
 
-            string prettyListName = string.Empty;
             try
             {
                 mtr.TraceVerboseMessage(string.Format("Setting up ListViewWebPart : '{0}'", webpartItem.Title));
@@ -572,7 +568,7 @@ namespace SharePointSiteConfigurator
                     DisableToolbar(listViewWebPart, "FreeForm");
                 }
             }
-            catch (Exception e) { mtr.TraceError(string.Format("Unable to AddListViewWebParts()"), e); }
+            catch (Exception e) { mtr.TraceError("Unable to AddListViewWebParts()", e); }
         }
 
         private static void AddListViewWebPart(SPWeb web, string fileName, ListViewWebPart webPart, string listName, string viewName, string zoneID, string zoneIndex)
@@ -758,7 +754,6 @@ namespace SharePointSiteConfigurator
             {
                 // The property key is taken from the element's own name, not from an attribute.
                 string name = Convert.ToString(item.Name);
-                string value = Convert.ToString(item.Value);
                 
                 if (web.Properties.ContainsKey(name))
                 {
@@ -879,9 +874,7 @@ namespace SharePointSiteConfigurator
                 //endofworkflow
 
                 //content type section
-                var contentTypes =
-                    from ct in item.Descendants(item.Name.Namespace + "ContentType")
-                    select ct;
+                var contentTypes = item.Descendants(item.Name.Namespace + "ContentType");
 
                 if (contentTypes != null && contentTypes.Count() > 0)
                 {
@@ -955,7 +948,7 @@ namespace SharePointSiteConfigurator
                         // creation is left on the list.
                         for (int i = contentTypeCount; i > 0; i--)
                         {
-                            if (!list.ContentTypes[(i - 1)].Name.ToString().Equals("Folder"))
+                            if (!list.ContentTypes[i - 1].Name.Equals("Folder"))
                                 list.ContentTypes.Delete(list.ContentTypes[(i - 1)].Id);
                         }
                     }
@@ -1166,7 +1159,7 @@ namespace SharePointSiteConfigurator
                 // An empty string means it was not.
                 if (Boolean.Parse(item.Attribute("NavBarHome").Value))
                 {
-                    homePage = Convert.ToString(item.Attribute("FileName").Value);
+                    homePage = item.Attribute("FileName").Value;
                 }
             }
             catch (Exception e)
@@ -1360,7 +1353,7 @@ namespace SharePointSiteConfigurator
                                 toolbar.Attributes["Type"].Value = "FreeForm";
                                 string sSuffix = string.Empty;
                                 XmlAttribute aPos = toolbar.OwnerDocument.CreateAttribute("Position");
-                                aPos.Value = aPos.Value = "After";
+                                aPos.Value = "After";
                                 toolbar.Attributes.Append(aPos);
 
                                 // The list's base template picks the noun in the "Add a new ..."
@@ -1416,7 +1409,7 @@ namespace SharePointSiteConfigurator
                     }
                 }
             }
-            catch (Exception e) { mtr.TraceError(string.Format("Unable to DisableToolbar()"), e); }
+            catch (Exception e) { mtr.TraceError("Unable to DisableToolbar()", e); }
         }
 
         public static bool ApplyTheme(SPWeb web, XElement item)
@@ -1910,12 +1903,12 @@ namespace SharePointSiteConfigurator
                     if (ownerName.Contains('\\'))
                     {
                         owner = web.EnsureUser(ownerName);
-                        mtr.TraceVerboseMessage(string.Format("Owner is a user, and ensured on the web."));
+                        mtr.TraceVerboseMessage("Owner is a user, and ensured on the web.");
                     }
                     else
                     {
                         owner = web.Groups[ownerName];
-                        mtr.TraceVerboseMessage(string.Format("Owner is a group, and selected from the web."));
+                        mtr.TraceVerboseMessage("Owner is a group, and selected from the web.");
                     }
                                        
                     // Existence is tested against the Name attribute in the site groups XML, so
@@ -1933,7 +1926,7 @@ namespace SharePointSiteConfigurator
                         }
                         else
                         {
-                            mtr.TraceVerboseMessage(string.Format("Default user is empty, adding group without"));
+                            mtr.TraceVerboseMessage("Default user is empty, adding group without");
                             web.SiteGroups.Add(groupName, owner, null, description);
                             mtr.TraceVerboseMessage(string.Format("Group {0} is added with owner: {1}, user: null and description: {2}", groupName, ownerName, description));
                         }
@@ -1946,7 +1939,7 @@ namespace SharePointSiteConfigurator
 
                         if (!defaultUser.Equals(string.Empty))
                         {
-                            mtr.TraceVerboseMessage(string.Format("A default user is provided"));
+                            mtr.TraceVerboseMessage("A default user is provided");
                             SPUser user = web.EnsureUser(defaultUser);
                             mtr.TraceVerboseMessage(string.Format("Default user: {0}, is not empty and the user is ensured on the web", defaultUser));
                             web.SiteGroups[groupName].AddUser(user);
@@ -2108,9 +2101,7 @@ namespace SharePointSiteConfigurator
                     string description = item.Attribute("Description").Value;
                     string statement = item.Attribute("Statement").Value;
 
-                    SPContentType contentType = null;
-
-                    contentType = web.ContentTypes[new SPContentTypeId(id)];
+                    SPContentType contentType = web.ContentTypes[new SPContentTypeId(id)];
                     // Any existing policy is removed, so the content type always ends up with a
                     // new policy built from this configuration.
                     if (Policy.GetPolicy(contentType) != null)

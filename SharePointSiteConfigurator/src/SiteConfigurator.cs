@@ -178,8 +178,7 @@ namespace SharePointSiteConfigurator
                 siteConfigurationElements = GetSiteConfigurationElementsWithoutXmlns();
             foreach (var element in siteConfigurationElements)
             {
-                string siteType = element.Name.LocalName;
-                switch (siteType)
+                switch (element.Name.LocalName)
                 {
                     case "TopNavigationToDelete":
                         SharePointUtilities.DeleteTopNavigationLinks(web);
@@ -255,8 +254,7 @@ namespace SharePointSiteConfigurator
             IEnumerable<XElement> siteConfigurationElements = from siteConfigurationElement in this.siteConfigurations.Elements("{http://tempuri.org/siteconfigurator.xsd}SiteConfiguration")
                                                               where siteConfigurationElement.Attribute("Name").Value == this.siteConfigurationName
                                                               select siteConfigurationElement;
-            var elements = siteConfigurationElements.Elements();
-            return elements;
+            return siteConfigurationElements.Elements();
         }
 
         /// <summary>
@@ -270,8 +268,7 @@ namespace SharePointSiteConfigurator
             IEnumerable<XElement> siteConfigurationElements = from siteConfigurationElement in this.siteConfigurations.Elements("SiteConfiguration")
                                                               where siteConfigurationElement.Attribute("Name").Value == this.siteConfigurationName
                                                               select siteConfigurationElement;
-            var elements = siteConfigurationElements.Elements();
-            return elements;
+            return siteConfigurationElements.Elements();
         }
 
         /// <summary>
@@ -326,8 +323,7 @@ namespace SharePointSiteConfigurator
             IEnumerable<XElement> siteConfigurationElements = from siteConfigurationElement in webConfigSection.Elements("SiteConfiguration")
                                                               where siteConfigurationElement.Attribute("Name").Value == this.siteConfigurationName
                                                               select siteConfigurationElement;
-            var siteConfEl = siteConfigurationElements.FirstOrDefault();
-            return siteConfEl;
+            return siteConfigurationElements.FirstOrDefault();
         }
     }
 }

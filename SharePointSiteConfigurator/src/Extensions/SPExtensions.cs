@@ -29,7 +29,7 @@ namespace SharePointSiteConfigurator.Extensions
                 {
                     // The lookup throws ArgumentException when the principal has no assignment, so
                     // the exception itself is the "not found" answer.
-                    var ra = roleAssignments.GetAssignmentByPrincipal(principal);
+                    roleAssignments.GetAssignmentByPrincipal(principal);
                     return true;
                 }
                 catch (ArgumentException)
